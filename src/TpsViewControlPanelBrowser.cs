@@ -100,7 +100,7 @@ namespace DRAVEVIO.Robotics.Tps.Views
             }
             catch (Exception ex)
             {
-                ExceptionHandler.HandleException(this, "OnReflectorMessage", ex);
+                ExceptionHelp.HandleException(this, "OnReflectorMessage", ex);
             }
         }
 
