@@ -3,6 +3,7 @@
 namespace Example
 {
     using System;
+    using System.Drawing;
     using System.Windows.Forms;
     using DRAVEVIO.Robotics.Tps.Resources;
     using DRAVEVIO.Robotics.Tps.Views;
@@ -11,6 +12,8 @@ namespace Example
 
     internal static class Program
     {
+        private static readonly Image _image = new TpsResourceManager().GetImage("tpu-controlPanel16.png");
+
         [STAThread]
         private static void Main()
         {
@@ -33,7 +36,7 @@ namespace Example
             info.Comment = comment;
             info.AssemblyName = name + ".dll";
             info.ControlType = "DRAVEVIO.Robotics.Tps.ControlPanel." + name;
-            info.ItemImage = new TpsResourceManager().GetImage("tpu-controlPanel16.png");
+            info.ItemImage = _image;
             info.EnabledInSysFail = enabledInSysFail;
             info.ShowInCPListView = showInCPListView;
             return info;
