@@ -330,9 +330,11 @@ namespace DRAVEVIO.Robotics.Tps.Views
                 {
                     if (cpInfo.ControlType == type)
                     {
+                        _listView.ResumeLayout();
                         return cpInfo;
                     }
                 }
+                _listView.ResumeLayout();
             }
 
             return null;

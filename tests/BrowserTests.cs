@@ -196,6 +196,11 @@ namespace Tests
                 Assert.Equal("SELECT_TAB", forwarded.Message);
                 Assert.Same(_browser, forwarded.Sender);
                 Assert.Equal("tab", forwarded.Data);
+
+                bool laidOut = false;
+                _browser.MainPanel.Controls[0].Layout += (sender, e) => laidOut = true;
+                _browser.MainPanel.Controls[0].PerformLayout();
+                Assert.True(laidOut);
             }
             finally
             {
