@@ -197,9 +197,10 @@ namespace Tests
                 Assert.Same(_browser, forwarded.Sender);
                 Assert.Equal("tab", forwarded.Data);
 
+                Control list = _browser.MainPanel.Controls[0];
                 bool laidOut = false;
-                _browser.MainPanel.Controls[0].Layout += (sender, e) => laidOut = true;
-                _browser.MainPanel.Controls[0].PerformLayout();
+                list.Layout += (sender, e) => laidOut = true;
+                list.PerformLayout();
                 Assert.True(laidOut);
             }
             finally
