@@ -220,7 +220,7 @@ namespace DRAVEVIO.Robotics.Tps.Views
                             _dclController.StateChange -= _dclController_StateChange;
                             _dclController.OperatingModeChange -= _dclController_OperatingModeChange;
                             // Dispose DCL controller as it is dynamically linked
-                            ((DclBase)_dclController).Dispose();
+                            _dclController.Dispose();
                         }
                     }
                     base.Dispose(disposing);
