@@ -197,7 +197,7 @@ namespace Tests
                 Assert.Same(_browser, forwarded.Sender);
                 Assert.Equal("tab", forwarded.Data);
 
-                Control list = _browser.MainPanel.Controls[0];
+                TpsListView list = List();
                 bool laidOut = false;
                 list.Layout += (sender, e) => laidOut = true;
                 list.PerformLayout();
@@ -243,14 +243,19 @@ namespace Tests
             _browser.Show();
         }
 
+        private TpsListView List()
+        {
+            return (TpsListView)_browser.MainPanel.Controls[0];
+        }
+
         private TpsListViewItem[] Items()
         {
-            return ((TpsListView)_browser.MainPanel.Controls[0]).Items.Cast<TpsListViewItem>().ToArray();
+            return List().Items.Cast<TpsListViewItem>().ToArray();
         }
 
         private void Activate(string description)
         {
-            TpsListView list = (TpsListView)_browser.MainPanel.Controls[0];
+            TpsListView list = List();
             list.SelectedItems.Clear();
             Items().Single(item => item.Text == description).Selected = true;
             typeof(System.Windows.Forms.ListView).GetMethod("OnItemActivate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { EventArgs.Empty });
