@@ -3,6 +3,7 @@
 namespace Tests
 {
     using System;
+    using System.Drawing;
     using System.Linq;
     using System.Reflection;
     using System.Runtime.InteropServices;
@@ -47,10 +48,12 @@ namespace Tests
     {
         private readonly TafSite _site = new TafSite();
         private readonly TpsResourceManager _texts = new TpsResourceManager();
+        private readonly Image _image;
         private TpsViewControlPanelBrowser _browser;
 
         public BrowserTests()
         {
+            _image = _texts.GetImage("tpu-controlPanel16.png");
             Controller.SetOperatingMode(Mode.ManualReducedSpeed);
             Controller.SetState(State.MotorsOn);
             Controller.SetOptions();
@@ -230,7 +233,7 @@ namespace Tests
             info.Comment = description + " comment";
             info.AssemblyName = assemblyName;
             info.ControlType = controlType;
-            info.ItemImage = _texts.GetImage("tpu-controlPanel16.png");
+            info.ItemImage = _image;
             info.EnabledInSysFail = enabledInSysFail;
             info.ShowInCPListView = showInCPListView;
             _site.ControlPanels.Add(info);
